@@ -1,0 +1,10 @@
+using System.Collections.Generic;
+
+namespace Mavis.Manager.Agent.Services
+{
+    public class InstanceWmsApi
+    {
+        public string Directory { get; set; }
+        public List<string> Directories { get; set; }
+    }
+}
