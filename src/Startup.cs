@@ -1,11 +1,12 @@
 using System;
 using System.IO;
+using System.Linq;
 using Microsoft.AspNetCore.Builder;
 using Microsoft.AspNetCore.Hosting;
 using Microsoft.Extensions.Configuration;
 using Microsoft.Extensions.DependencyInjection;
 using Microsoft.Extensions.Logging;
-using Swashbuckle.AspNetCore.Swagger;
+using Microsoft.OpenApi.Models;
 
 namespace Mavis.Manager.Agent
 {
@@ -35,11 +36,11 @@ namespace Mavis.Manager.Agent
             services.AddTransient<Services.IUpdateService, Services.UpdateService>();
 
             // Add framework services.
-            services.AddMvc();
+            services.AddMvc(options => options.EnableEndpointRouting = false);
 
             services.AddSwaggerGen(c => 
             { 
-                c.SwaggerDoc("v1.0", new Info 
+                c.SwaggerDoc("v1.0", new OpenApiInfo 
                 { 
                     Title = "Mavis Manager Agent API", 
                     Version = "v1.0", 
@@ -69,10 +70,12 @@ namespace Mavis.Manager.Agent
             // Add Swagger 
             app.UseSwagger(c => 
             { 
+                c.SerializeAsV2 = true;
                 c.PreSerializeFilters.Add((swaggerDoc, httpReq) => 
                 {  
                     // Set HTTP/S schemes 
-                    swaggerDoc.Schemes = env.IsDevelopment() ? new[] { "http" } : new[] { "http", "https" }; 
+                    swaggerDoc.Servers = (env.IsDevelopment() ? new[] { "http" } : new[] { "http", "https" })
+                        .Select(scheme => new OpenApiServer { Url = $"{scheme}://{httpReq.Host}" }).ToList();
                 }); 
             }); 
  

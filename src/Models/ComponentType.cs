@@ -1,0 +1,10 @@
+namespace Mavis.Manager.Agent.Models
+{
+    public enum ComponentType
+    {
+        API,
+        WmsApi,
+        WmsApp,
+        EdiAPI
+    }
+}
