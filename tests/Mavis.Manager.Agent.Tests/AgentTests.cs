@@ -16,7 +16,7 @@ namespace Mavis.Manager.Agent.Tests
     // The tests of this class start the program and share the DataPath environment variable: xunit runs them one at a time.
     public class AgentTests
     {
-        private static async Task<string> Get(string dataPath, Func<HttpClient, Task<HttpResponseMessage>> call, HttpStatusCode expected)
+        private static async Task<string> Request(string dataPath, Func<HttpClient, Task<HttpResponseMessage>> call, HttpStatusCode expected)
         {
             Environment.SetEnvironmentVariable("DataPath", dataPath);
             using (var host = Program.BuildWebHost(new[] { "--urls", "http://127.0.0.1:0" }))
@@ -52,20 +52,20 @@ namespace Mavis.Manager.Agent.Tests
         [Fact]
         public async Task ServesTheApiDocumentation()
         {
-            var json = await Get(null, c => c.GetAsync("/swagger/v1.0/swagger.json"), HttpStatusCode.OK);
+            var json = await Request(null, c => c.GetAsync("/swagger/v1.0/swagger.json"), HttpStatusCode.OK);
             var document = JsonDocument.Parse(json).RootElement;
             Assert.Equal("2.0", document.GetProperty("swagger").GetString());
             Assert.Equal("Mavis Manager Agent API", document.GetProperty("info").GetProperty("title").GetString());
             Assert.Contains("http", document.GetProperty("schemes").EnumerateArray().Select(s => s.GetString()));
             Assert.True(document.GetProperty("paths").TryGetProperty("/api/Instances/{instance}/components", out _));
 
-            await Get(null, c => c.GetAsync("/Documentation/index.html"), HttpStatusCode.OK);
+            await Request(null, c => c.GetAsync("/Documentation/index.html"), HttpStatusCode.OK);
         }
 
         [Fact]
         public async Task ListsTheComponentsOfAnInstance()
         {
-            var json = await Get(DataPath(Instances), c => c.GetAsync("/api/instances/pROD/components"), HttpStatusCode.OK);
+            var json = await Request(DataPath(Instances), c => c.GetAsync("/api/instances/pROD/components"), HttpStatusCode.OK);
             var components = JsonSerializer.Deserialize<List<IISComponent>>(json, new JsonSerializerOptions(JsonSerializerDefaults.Web));
 
             Assert.Equal(new[] { ComponentType.API, ComponentType.WmsApp, ComponentType.WmsApp, ComponentType.EdiAPI }, components.Select(c => c.Type));
@@ -75,18 +75,18 @@ namespace Mavis.Manager.Agent.Tests
         [Fact]
         public async Task AnUnknownInstanceOrABrokenInstancesFileIsNotFound()
         {
-            await Get(DataPath(Instances), c => c.GetAsync("/api/instances/Test/components"), HttpStatusCode.NotFound);
-            await Get(DataPath("[ { \"Name\": \"Prod\" "), c => c.GetAsync("/api/instances/Prod/components"), HttpStatusCode.NotFound);
+            await Request(DataPath(Instances), c => c.GetAsync("/api/instances/Test/components"), HttpStatusCode.NotFound);
+            await Request(DataPath("[ { \"Name\": \"Prod\" "), c => c.GetAsync("/api/instances/Prod/components"), HttpStatusCode.NotFound);
         }
 
         [Fact]
         public async Task UpdateAnswersNotFoundForAnUnknownInstanceAndFailsWhenTheDownloadFails()
         {
             var dataPath = DataPath(Instances);
-            await Get(dataPath, c => c.PostAsync("/api/instances/Test/update?channel=Stable&version=1.0", null), HttpStatusCode.NotFound);
+            await Request(dataPath, c => c.PostAsync("/api/instances/Test/update?channel=Stable&version=1.0", null), HttpStatusCode.NotFound);
 
             // Off Windows UpdateService refuses to download the -win package.
-            await Get(dataPath, c => c.PostAsync("/api/instances/Other/update?channel=Stable&version=1.0", null), HttpStatusCode.InternalServerError);
+            await Request(dataPath, c => c.PostAsync("/api/instances/Other/update?channel=Stable&version=1.0", null), HttpStatusCode.InternalServerError);
         }
     }
 }
